@@ -159,7 +159,9 @@ public static class MenuInfoModelExtensions
 
         var s = url.Trim();
 
-        if (Uri.TryCreate(s, UriKind.Absolute, out var abs))
+        // On Unix a rooted path such as "/users?x=1" parses as a file URI that keeps "?" and "#"
+        // in its path, so only non-file absolute URLs are reduced to their path.
+        if (Uri.TryCreate(s, UriKind.Absolute, out var abs) && !abs.IsFile)
             s = abs.AbsolutePath;
 
         var q = s.IndexOf('?');
@@ -244,6 +246,23 @@ public static class MenuInfoModelExtensions
     {
         var match = FindLeafMatch(menus, currentUrl);
         return match?.Ancestors.ToArray() ?? Array.Empty<string>();
+    }
+
+    /// <summary>
+    /// 当前地址是否有菜单 Leaf 覆盖（精确命中或其子路径），规则同 <see cref="FindActiveTopLevelGroupKey"/>。
+    /// </summary>
+    public static bool HasMenuLeafForUrl(this IEnumerable<MenuInfoModel> menus, string? url)
+    {
+        return FindLeafMatch(menus, url) is not null;
+    }
+
+    /// <summary>
+    /// 按 SortOrder 排序顶层菜单；排序稳定，SortOrder 相同的菜单保持贡献顺序，子菜单不动。
+    /// </summary>
+    public static List<MenuInfoModel> SortTopLevel(this List<MenuInfoModel> menus)
+    {
+        // Items without a SortOrder go last.
+        return menus.OrderBy(x => x.SortOrder ?? int.MaxValue).ToList();
     }
 
     /// <summary>

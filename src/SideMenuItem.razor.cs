@@ -28,6 +28,18 @@ public partial class SideMenuItem : CommonComponent
     [CascadingParameter(Name = "CurrentTenantName")]
     public string? CurrentTenantName { get; set; }
 
+    /// <summary>
+    /// 分组标题模板：分组图标 + 标题文本
+    /// </summary>
+    private readonly RenderFragment<string> titleTemplate = title => builder =>
+    {
+        builder.OpenElement(0, "span");
+        builder.AddAttribute(1, "style", "display: inline-flex; align-items: center; gap: 6px;");
+        builder.AddMarkupContent(2, "<span class=\"menu-group-icon\"></span>");
+        builder.AddContent(3, title);
+        builder.CloseElement();
+    };
+
     [Inject] private NavigationManager NavManager { get; set; } = null!;
     [Inject] private LayoutStateService LayoutState { get; set; } = null!;
 
