@@ -55,12 +55,20 @@ public abstract class ThemeTestContext : BunitContext
 {
     protected readonly BunitAuthorizationContext Auth;
 
+    /// <summary>What a host's PersistentComponentState carries between passes.</summary>
+    protected readonly BunitPersistentComponentState Persisted;
+
     protected readonly Dictionary<string, string?> Settings = new() { ["Abp:Telemetry:IsEnabled"] = "false" };
 
     protected ThemeTestContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // AntDesign reads these from the browser after rendering; loose mode alone answers null.
+        JSInterop.Setup<AntDesign.JsInterop.Window>(_ => true).SetResult(new());
+        JSInterop.Setup<AntDesign.JsInterop.HtmlElement>(_ => true).SetResult(new());
+        JSInterop.Setup<AntDesign.JsInterop.DomRect>(_ => true).SetResult(new());
         Auth = AddAuthorization();
+        Persisted = AddBunitPersistentComponentState();
     }
 
     protected T Get<T>() where T : notnull => ((IServiceProvider)Services).GetRequiredService<T>();
