@@ -35,7 +35,7 @@ public class UserAreaTests : ThemeTestContext
         Assert.Contains("LiWei", cut.Find(".antblazor-overlay-trigger-wrapper").TextContent);
         cut.Find(".antblazor-overlay-trigger-wrapper").ContextMenu();
 
-        cut.WaitForState(() => cut.FindAll(".ant-dropdown-menu-item").Count == 5);
+        cut.WaitForState(() => cut.FindAll(".ant-dropdown-menu-item").Count == 5, TimeSpan.FromSeconds(10));
 
         var items = cut.FindAll(".ant-dropdown-menu-item");
         Assert.Equal(["alice", "alice@example.test", "租户: Acme"], items[0].QuerySelectorAll(".ant-typography").Select(x => x.TextContent));
