@@ -13,7 +13,6 @@ public class AbpAspNetCoreComponentsWebThemingModule : AbpModule
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         context.Services.AddLocalization();
-        context.Services.AddHttpContextAccessor();
         context.Services.AddAuthorizationCore();
         // ISettingProvider, ICurrentUser, ICurrentTenant and the principal accessor come in by ABP's
         // conventional registration; the authorization service replaces ASP.NET Core's default.
