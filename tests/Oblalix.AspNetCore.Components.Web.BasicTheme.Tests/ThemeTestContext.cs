@@ -92,7 +92,7 @@ public abstract class ThemeTestContext : BunitContext
         SetRendererInfo(new RendererInfo("Server", isInteractive: true));
     }
 
-    /// <summary>The main menu as MainLayout leaves it in LayoutStateService, with no user signed in.</summary>
+    /// <summary>The main menu from the registered IMenuManager, untrimmed, put into LayoutStateService.</summary>
     protected async Task<List<MenuInfoModel>> LoadMenuAsync()
     {
         var menus = await Get<IMenuManager>().GetMainMenuAsync();
