@@ -11,8 +11,8 @@ using Oblalix.Web.UI;
 namespace Oblalix.AspNetCore.Components.Web.BasicTheme;
 
 /// <summary>
-/// Shows a refresh banner when the boot file's version tag differs from the tag read when checking
-/// started. It checks every five minutes and again whenever the tab becomes visible.
+/// Shows a refresh banner when the boot file's version tag differs from the first tag read after
+/// checking started. It checks every five minutes and again whenever the tab becomes visible.
 /// </summary>
 public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
 {
@@ -31,6 +31,7 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
     private int _started; // 0：未启动，1：已启动（保证整个页面生命周期只启动一次）
     private CancellationTokenSource _cts;
     private IJSObjectReference _module;
+    private Task<IJSObjectReference> _moduleImport; // 轮询与可见性监听共用同一次导入
     private DotNetObjectReference<AppUpdateNotifier> _selfReference;
 
     [Inject]
@@ -70,8 +71,8 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
     {
         try
         {
-            // The baseline is taken once, here. If this read returns null, every later CheckAsync
-            // returns early, so this tab never shows the banner.
+            // The baseline is taken here. If this read returns null, each later CheckAsync reads it
+            // again until one succeeds.
             _baselineTag = await FetchTagAsync();
 
             // The first tick comes one full interval after start. Cancelling the token makes
@@ -96,7 +97,8 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
 
     private async Task CheckAsync()
     {
-        // 基线尚未拿到（首次探测失败）则等下一轮；已提示过则无需继续轮询
+        // 基线尚未拿到（首次探测失败）则本轮补取，仍失败则等下一轮；已提示过则无需继续轮询
+        _baselineTag ??= await FetchTagAsync();
         if (_baselineTag is null || _updateAvailable)
         {
             return;
@@ -127,13 +129,18 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
         try
         {
             // 懒加载 JS 模块（循环在可交互后才启动，JS 互操作可用）
-            _module ??= await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
+            _module ??= await (_moduleImport ??= JS.InvokeAsync<IJSObjectReference>("import", ScriptPath).AsTask());
 
             return await _module.InvokeAsync<string>("fetchBootTag", BootConfigPath);
         }
         catch (Exception ex)
         {
             Logger.LogWarning(ex, "读取前端产物版本标记失败，忽略本次检测。");
+            if (_module is null)
+            {
+                // A failed import is forgotten, so the next read imports again.
+                _moduleImport = null;
+            }
             // Null means "unknown". Callers never treat it as a change.
             return null;
         }
@@ -145,7 +152,7 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
         {
             // Lets the script call OnPageVisible. It is released in DisposeAsync.
             _selfReference = DotNetObjectReference.Create(this);
-            _module ??= await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
+            _module ??= await (_moduleImport ??= JS.InvokeAsync<IJSObjectReference>("import", ScriptPath).AsTask());
             await _module.InvokeVoidAsync("registerVisibilityListener", _selfReference);
         }
         catch (Exception ex)

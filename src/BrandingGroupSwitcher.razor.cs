@@ -201,15 +201,15 @@ public class BrandingGroupSwitcher : CommonComponent, IAsyncDisposable
             return;
         }
 
-        // 仅在首次渲染且脚本尚未就绪时执行一次 init
-        if (firstRender && !_scriptReady)
+        // 脚本尚未就绪且已渲染出容器（有模块分组）时执行 init
+        if (!_scriptReady && Groups.Count > 0)
         {
             try
             {
-                // Runs at most once per instance. If import or init throws, or init returns false,
-                // _scriptReady stays false and focus requests are never sent.
-                _module = await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
-                _selfReference = DotNetObjectReference.Create(this);
+                // If import or init throws, or init returns false, _scriptReady stays false, focus
+                // requests are not sent, and the next render tries again.
+                _module ??= await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
+                _selfReference ??= DotNetObjectReference.Create(this);
                 _scriptReady = await _module.InvokeAsync<bool>("init", ContainerElementId, _selfReference);
             }
             catch (Exception ex)

@@ -73,9 +73,9 @@ namespace Oblalix.AspNetCore.Components.Web.BasicTheme
             builder.OpenComponent<AntDesign.Dropdown>(0);
             builder.AddComponentParameter(1, "Class", Class);
             builder.AddComponentParameter(2, "Style", Style);
-            // Opens only on right-click (ContextMenu). A left click on the user button does not
-            // open it.
-            builder.AddComponentParameter(3, "Trigger", new AntDesign.Trigger[] { AntDesign.Trigger.ContextMenu });
+            // Opens on a left click on the user button, as its down arrow suggests, and on
+            // right-click (ContextMenu).
+            builder.AddComponentParameter(3, "Trigger", new AntDesign.Trigger[] { AntDesign.Trigger.Click, AntDesign.Trigger.ContextMenu });
             builder.AddAttribute(4, "Overlay", (RenderFragment)BuildUserMenu);
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(content => BuildUserButton(content, context)));
             builder.CloseComponent();

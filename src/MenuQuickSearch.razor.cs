@@ -84,16 +84,18 @@ public class MenuQuickSearch : ComponentBase, IAsyncDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The script loads only on the first interactive render. If init returns false or throws,
-        // _scriptReady stays false: no shortcut is registered and PositionPanelAsync does nothing.
-        if (!firstRender || !RendererInfo.IsInteractive || _scriptReady)
+        // The script loads on the first interactive render that has menus, because only then do
+        // the wrap and panel elements exist. If init returns false or throws, _scriptReady stays
+        // false and the next render tries again; until then no shortcut is registered and
+        // PositionPanelAsync does nothing.
+        if (_menus.Count == 0 || !RendererInfo.IsInteractive || _scriptReady)
         {
             return;
         }
 
         try
         {
-            _module = await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
+            _module ??= await JS.InvokeAsync<IJSObjectReference>("import", ScriptPath);
 
             // 交给 JS 以约定的固定宽度判定空间是否充足
             _scriptReady = await _module.InvokeAsync<bool>("init", WrapElementId, PanelElementId, RequiredSpace);

@@ -43,14 +43,17 @@ public class AppUpdateNotifierTests : ThemeTestContext
     }
 
     [Fact]
-    public async Task No_baseline_never_shows_the_banner()
+    public async Task A_failed_first_read_is_taken_again_as_the_baseline()
     {
         _tag.SetResult(null!);
         var cut = Render<AppUpdateNotifier>();
 
         _tag.SetResult("v2");
         await cut.InvokeAsync(cut.Instance.OnPageVisible);
-
         Assert.Empty(cut.Markup);
+
+        _tag.SetResult("v3");
+        await cut.InvokeAsync(cut.Instance.OnPageVisible);
+        Assert.Single(cut.FindAll(".oblalix-app-update-bar"));
     }
 }

@@ -37,6 +37,21 @@ public class MenuQuickSearchTests : ThemeTestContext
     }
 
     [Fact]
+    public async Task Script_starts_once_menus_arrive_after_the_first_render()
+    {
+        var script = JSInterop.SetupModule(SearchScript);
+        var init = script.Setup<bool>("init", _ => true);
+        init.SetResult(false); // as the script answers while the wrap element is missing
+        StartTheme();
+        var cut = Render<MenuQuickSearch>();
+
+        init.SetResult(true);
+        await cut.InvokeAsync(LoadMenuAsync);
+
+        Assert.Equal(["mx-menu-search-wrap"], script.VerifyInvoke("registerShortcut").Arguments);
+    }
+
+    [Fact]
     public void Search_caps_results_and_clears()
     {
         StartTheme();

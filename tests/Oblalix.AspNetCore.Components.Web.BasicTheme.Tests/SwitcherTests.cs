@@ -64,6 +64,22 @@ public class SwitcherTests : ThemeTestContext
         Assert.Equal((null, null), Active);
     }
 
+    [Fact]
+    public async Task Branding_switcher_script_starts_once_menus_arrive()
+    {
+        var script = JSInterop.SetupModule(BrandingScript);
+        var init = script.Setup<bool>("init", _ => true);
+        init.SetResult(false); // as the script answers while the container is missing
+        StartTheme();
+        var cut = Render<BrandingGroupSwitcher>();
+
+        init.SetResult(true);
+        await cut.InvokeAsync(LoadMenuAsync);
+        await cut.InvokeAsync(cut.Instance.OnShortcutAsync);
+
+        script.VerifyInvoke("focusSelectedItem");
+    }
+
     /// <summary>Job 11.</summary>
     [Fact]
     public async Task Branding_shows_the_active_module_and_reloads_its_home()

@@ -44,6 +44,18 @@ public class UserAreaTests : ThemeTestContext
         Assert.Equal(("/account/logout", true), (LastNavigation.Uri, LastNavigation.Options.ForceLoad));
     }
 
+    [Fact]
+    public void Left_click_on_the_user_button_opens_the_menu()
+    {
+        Auth.SetAuthorized("alice");
+        StartTheme();
+        var cut = Render<LoginDisplay>();
+
+        cut.Find(".antblazor-overlay-trigger-wrapper").Click();
+
+        cut.WaitForState(() => cut.FindAll(".ant-dropdown-menu-item").Count == 5, TimeSpan.FromSeconds(10));
+    }
+
     [Theory]
     [InlineData("Li", "Wei", "alice", "LiWei")]
     [InlineData(" ", null, "alice", "alice")]
