@@ -187,7 +187,7 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
         }
     }
 
-    private void ReloadAsync()
+    private void Reload()
     {
         // 强制刷新当前页面；失败时退回为强制导航到当前地址。
         // 返回类型为 void，以便直接绑定为按钮的点击回调。
@@ -221,7 +221,7 @@ public class AppUpdateNotifier : ComponentBase, IAsyncDisposable
         builder.AddComponentParameter(8, "Size", "small");
         builder.AddComponentParameter(9, "Radius", "2");
         builder.AddComponentParameter(10, "Style", "height:26px;padding:0 12px;font-size:12px;");
-        builder.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ReloadAsync));
+        builder.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Reload));
         builder.AddComponentParameter(12, "ChildContent", (RenderFragment)(content => content.AddContent(13, "立即刷新")));
         builder.CloseComponent();
 
