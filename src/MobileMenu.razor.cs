@@ -153,7 +153,7 @@ namespace Oblalix.AspNetCore.Components.Web.BasicTheme
         void ApplyOpenKeys()
         {
             // Both flags must be read before the applied values are overwritten below.
-            var controlsChanged = !string.Equals(_appliedGroupKey, LayoutState.ActiveMenuGroupKey, StringComparison.Ordinal);
+            var groupChanged = !string.Equals(_appliedGroupKey, LayoutState.ActiveMenuGroupKey, StringComparison.Ordinal);
             var dataSourceChanged = !ReferenceEquals(_appliedDataSource, DataSource);
             _appliedDataSource = DataSource;
             _appliedGroupKey = LayoutState.ActiveMenuGroupKey;
@@ -161,7 +161,7 @@ namespace Oblalix.AspNetCore.Components.Web.BasicTheme
             if (!string.IsNullOrEmpty(_appliedGroupKey))
             {
                 var source = DataSource ?? Enumerable.Empty<MenuInfoModel>();
-                if (!source.HasMenuLeafForUrl(NavManager.Uri) && !controlsChanged && !dataSourceChanged)
+                if (!source.HasMenuLeafForUrl(NavManager.Uri) && !groupChanged && !dataSourceChanged)
                 {
                     // 当前页面仍属于上一个视图时保留现有展开状态，避免用户操作被组数据同步覆盖。
                     return;
